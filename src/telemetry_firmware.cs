@@ -70,10 +70,9 @@ namespace WindowsFormsApplication1
             int address, i;
             try
             {
-                this.str2byte(ref lenght, str, 0);
-                this.str2byte(ref msb, str, 2);
-                this.str2byte(ref lsb, str, 4);
-                this.str2byte(ref type, str, 6);
+                if (!this.str2byte(ref lenght, str, 0) || !this.str2byte(ref msb, str, 2) ||
+                    !this.str2byte(ref lsb, str, 4) || !this.str2byte(ref type, str, 6))
+                    return false;
                 address = lsb + msb * 0x100;
                 // Only data records (type 00) are stored; end-of-file and address records are
                 // accepted but ignored, and record checksums are not verified.
