@@ -15,7 +15,7 @@ namespace WindowsFormsApplication1
         public telemetry_firmware()
         {
             this.Code = new byte[0x2000];
-            for (int i = 0; i < 0x2000; i++)
+            for (int i = 0; i < this.Code.Length; i++)
             {
                 this.Code[i] = 0xFF;
             }
@@ -84,7 +84,7 @@ namespace WindowsFormsApplication1
                             return false;
                         // Any byte landing at or past 0x2000 rejects the whole file, though
                         // earlier bytes are already written into Code.
-                        if (address + i >= 0x2000)
+                        if (address + i >= this.Code.Length)
                         {
                             MessageBox.Show("Ошибка обработки файла микропрограммы. \r\n\r\nВозможная причина:\r\nФайл содержит неверные или поврежденные данные.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             return false;
