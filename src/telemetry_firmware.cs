@@ -108,8 +108,7 @@ namespace WindowsFormsApplication1
         {
             try
             {
-                string s = str.Substring(index, 2);
-                b = Byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
+                b = Byte.Parse(str.Substring(index, 2), System.Globalization.NumberStyles.HexNumber);
                 return true;
             }
             catch
