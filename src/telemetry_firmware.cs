@@ -38,13 +38,13 @@ namespace WindowsFormsApplication1
                 str.Append(":10" + (address.ToString("X4")) + "00");
                 for (index = address; index < (address + 16); index++)
                 {
-                    str.Append((this.Code[index].ToString("X2")));
+                    str.Append(this.Code[index].ToString("X2"));
                     csum += this.Code[index];
                 }
                 // Checksum is the two's complement of the byte sum: e.g. sum 0x1F4 gives (0x100 -
                 // 0xF4) % 0x100 = 0x0C. The outer % 0x100 turns a sum ending in 0x00 into 00, not
                 // 0x100.
-                csum = (((0x100 - (csum%0x100))%0x100));
+                csum = (0x100 - (csum%0x100))%0x100;
                 str.AppendLine(csum.ToString("X2"));
             }
             str.AppendLine(":00000001FF");
